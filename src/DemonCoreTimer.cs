@@ -27,6 +27,10 @@ public class DemonCoreTimer : Entity
     int tens;
     int ones;
 
+    public DemonCoreTimer(EntityData data, Vector2 offset) : this(data.Float("time", 10))
+    {
+    }
+
     public DemonCoreTimer(float startTime)
     {
 
@@ -195,7 +199,7 @@ public class DemonCoreTimer : Entity
 
             // Red while the sine is negative: hundredths 25-49 and 75-99, so it flashes twice per
             // second under ten seconds.
-            if (MathF.Floor(MathF.Sin((flashValue * MathF.PI) / 25)) + 1 == 1)
+            if (MathF.Floor(MathF.Sin((flashValue * MathF.PI) / 25)) + 1 == 0)
             {
                 return "Red";
             }

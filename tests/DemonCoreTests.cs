@@ -153,6 +153,24 @@ public class DemonCoreTests : IDisposable {
     }
 
     [Fact]
+    public void ClockIsWhiteFromTenSecondsAndRedInTheSecondAndFourthQuarterBelow() {
+        foreach (var (time, shows) in new[] {
+            (10f, "0:10 white"), (9.12f, "0:09 white"), (9.37f, "0:09 red"), (9.62f, "0:09 white"), (9.87f, "0:09 red"),
+        }) {
+            var timer = new DemonCoreTimer(time);
+            timer.Render();
+            Assert.Equal(shows, Shows(timer));
+        }
+    }
+
+    [Fact]
+    public void RoomCanPlaceAClockWithItsTime() {
+        Room(Data("DemonCore/DemonCoreTimer", 0, ("time", "30")));
+        Frames(60);
+        Assert.Equal("0:29 white", Shows(Timer));
+    }
+
+    [Fact]
     public void PauseAndResumeTriggersHoldAndReleaseTheClock() {
         Room(Data("DemonCore/DemonCoreTimerTrigger", 0, ("time", 30f)),
             Data("DemonCore/SetTimerState", 100, ("Paused", true)),
