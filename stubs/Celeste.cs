@@ -111,7 +111,7 @@ public class Trigger : Entity {
 /// <summary>Calls its action while the player overlaps its entity.</summary>
 public class PlayerCollider(Action<Player> onCollide) : Component {
     public override void Update() {
-        var player = Entity.Scene?.Tracker.GetEntity<Player>();
+        var player = Entity.Scene.Tracker.GetEntity<Player>();
         if (player != null && Entity.CollideCheck(player)) { onCollide(player); }
     }
 }
