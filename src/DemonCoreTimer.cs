@@ -38,6 +38,9 @@ public class DemonCoreTimer : Entity
 
         running = true;
 
+        // Global so the countdown survives room transitions and respawns.
+        Tag |= Tags.Global;
+
         clockSheet = GFX.Game["clock"];
         
         //sets background
@@ -177,8 +180,8 @@ public class DemonCoreTimer : Entity
     {
 
         // The argument is ignored; the fields always come from timeRemaining. 75.4 gives minutes
-        // 1, tens 1, ones 5.
-        minutes = ((int)(timeRemaining / 60));
+        // 1, tens 1, ones 5. The sheet has one minute digit, so ten minutes and over show 9.
+        minutes = Math.Min((int)(timeRemaining / 60), 9);
 
         int secondTime = ((int)timeRemaining % 60);
 

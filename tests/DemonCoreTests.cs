@@ -91,6 +91,7 @@ public class DemonCoreTests : IDisposable {
 
         Assert.True(level.PauseLock);
         Assert.Equal("0:30 white", Shows(Assert.Single(level.Entities.OfType<DemonCoreTimer>())));
+        Assert.Equal(Tags.Global, Timer.Tag & Tags.Global);
     }
 
     [Fact]
@@ -136,6 +137,10 @@ public class DemonCoreTests : IDisposable {
         Frames(120);
         Assert.Equal(Vector2.One * 1000000f, timer.Position);
         Assert.Equal("2:13 white", Shows(timer));
+
+        timer.addTime(480);
+        timer.Render();
+        Assert.Equal("9:13 white", Shows(timer));
     }
 
     [Fact]
