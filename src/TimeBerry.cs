@@ -114,8 +114,6 @@ public class TimeBerry : Entity {
             Position.Y = initialPosition.Y + (float)Math.Sin(floatTimer) * 1f; // Adjust hovering range
         }
 
-        int foundCollectible = FollowerInstance.FollowIndex;
-
         // Collects only the first berry in line, once the follow delay has elapsed.
         if (FollowerInstance.Leader != null && FollowerInstance.DelayTimer <= 0f && StrawberryRegistry.IsFirstStrawberry(this))
         {
