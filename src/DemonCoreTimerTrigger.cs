@@ -29,14 +29,14 @@ public class DemonCoreTimerTrigger : Trigger
 		// Fires once per room load; Added resets this flag on re-entry.
 		if (used) { return; }
 
-		Level level = base.SceneAs<Level>();
+		Level level = SceneAs<Level>();
 
 		// Locks the pause menu for the rest of the level.
 		level.PauseLock = true;
 
 		used = !used;
 
-		base.Scene.Add(new DemonCoreTimer(startTime));
+		Scene.Add(new DemonCoreTimer(startTime));
 	}
 	
 	public override void Added(Scene scene)

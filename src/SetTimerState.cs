@@ -33,7 +33,7 @@ public class SetTimerState : Trigger
 		// Applies once per room load, but stays armed until a clock is found.
 		if (used) { return; }
 
-		Level level = base.SceneAs<Level>();
+		Level level = SceneAs<Level>();
 
 		Timer = level.Tracker.GetEntity<DemonCoreTimer>();
 

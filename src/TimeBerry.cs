@@ -150,7 +150,7 @@ public class TimeBerry : Entity {
     private void OnCollect()
     {
 
-        DemonCoreTimer timer = base.SceneAs<Level>().Tracker.GetEntity<DemonCoreTimer>();
+        DemonCoreTimer timer = SceneAs<Level>().Tracker.GetEntity<DemonCoreTimer>();
 
 
         // Without a clock the berry keeps following and tries again next frame.
@@ -161,12 +161,12 @@ public class TimeBerry : Entity {
 
         collected = true;
 
-        base.Add(new Coroutine(OnCollectRoutine(), true));
+        Add(new Coroutine(OnCollectRoutine(), true));
     }
 
     private IEnumerator OnCollectRoutine() {
 
-        DemonCoreTimer Timer = base.SceneAs<Level>().Tracker.GetEntity<DemonCoreTimer>();
+        DemonCoreTimer Timer = SceneAs<Level>().Tracker.GetEntity<DemonCoreTimer>();
 
         if (Timer == null) { yield break; }
 
