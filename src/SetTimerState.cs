@@ -14,7 +14,7 @@ public class SetTimerState : Trigger
 {
 	
 	private bool used = false;
-	private bool State;
+	private bool Paused;
 	private bool RemoveTimer;
 
 	private DemonCoreTimer Timer;
@@ -22,7 +22,7 @@ public class SetTimerState : Trigger
 	public SetTimerState(EntityData data, Vector2 offset) : base(data, offset)
 	{
 		// "Paused" true stops the countdown; false resumes it.
-		State = data.Bool("Paused", false);
+		Paused = data.Bool("Paused", false);
 		RemoveTimer = data.Bool("RemoveTimer", false);
 	}
 
@@ -42,7 +42,7 @@ public class SetTimerState : Trigger
 		// Removal returns early, leaving the trigger armed for later entries.
 		if (RemoveTimer) { Timer.RemoveSelf(); return; }
 
-		Timer.setTimerState(State);
+		Timer.setTimerState(Paused);
 
 		used = !used;
 
