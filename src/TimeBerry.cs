@@ -142,7 +142,7 @@ public class TimeBerry : Entity {
             else
             {
                 // Resets accumulated progress whenever the grounding condition breaks.
-                collectTimer = Math.Min(collectTimer, 0f);
+                collectTimer = 0f;
             }
         }
     }
